@@ -1,0 +1,26 @@
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace zalnera.AppHost.OidcSilentRenew
+{
+    public class OidcClientScriptGenerator
+    {
+        /// <summary>
+        /// The version's dots become underscores in the resource name, e.g. "1.9.1" gives
+        /// "oidc-client-min-1_9_1.js". An unknown version gives a null stream.
+        /// </summary>
+        public Task<string> GetScript(string version)
+        {
+            var assembly = Assembly.GetEntryAssembly();
+            var stream = assembly.GetManifestResourceStream($"zalnera.AppHost.OidcSilentRenew.oidc-client-min-{version.Replace('.','_')}.js");
+            using (var reader = new StreamReader(stream, Encoding.UTF8))
+            {
+                // The read task is returned before the reader is disposed; disposal happens once
+                // this method returns.
+                return reader.ReadToEndAsync();
+            }
+        }
+    }
+}
