@@ -47,7 +47,7 @@ namespace zalnera.AppHost
             services.AddLocalization();
             services.AddScoped<ClientConfigurationBuilder>();
             services.AddScoped<EvaluationService>();
-            services.AddMvc();
+            services.AddMvc(options => options.EnableEndpointRouting = false).AddNewtonsoftJson();
         }
 
         /// <summary>
