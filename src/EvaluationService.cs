@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Extensions.Options;
+using Newtonsoft.Json;
 using zalnera.AppHost.Options;
 
 namespace zalnera.AppHost
@@ -46,9 +48,9 @@ namespace zalnera.AppHost
             {
                 return (null, null);
             }
-            // Extensions are matched case-sensitively against the raw route, so "LOGO.PNG" gives
-            // no content type.
-            switch (route)
+            // Extensions are matched against the lower-cased route, so "LOGO.PNG" is an image; the
+            // path keeps its case.
+            switch (route.ToLowerInvariant())
             {
                 case var s when s.EndsWith(".html") ||
                                 s.EndsWith(".htm"):
@@ -169,26 +171,25 @@ namespace zalnera.AppHost
         }
         /// <summary>
         /// Renders a config value as a JSON literal: numbers and booleans bare, anything else
-        /// quoted with {culture} replaced. Quotes or backslashes in the content are not escaped.
+        /// quoted and escaped with {culture} replaced. Numbers are read and written in the
+        /// invariant culture.
         /// </summary>
         public string ParseValue(string content, string culture)
         {
             if (IsNumeric(content, out float result))
             {
-                // Parsing and formatting use the current culture, so with a comma decimal
-                // separator "1.5" may not come out as a valid JSON number.
-                return result.ToString();
+                return result.ToString(CultureInfo.InvariantCulture);
             }
             if (bool.TryParse(content, out bool result2))
             {
                 // bool.ToString gives "True"; JSON needs "true".
                 return result2.ToString().ToLower();
             }
-            return $"\"{content.Replace("{culture}", culture, StringComparison.OrdinalIgnoreCase)}\"";
+            return JsonConvert.ToString(content.Replace("{culture}", culture, StringComparison.OrdinalIgnoreCase));
         }
         public bool IsNumeric(string s, out float number)
         {
-            return float.TryParse(s, out number);
+            return float.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number);
         }
     }
 }

@@ -50,8 +50,8 @@ namespace zalnera.AppHost.ClientConfig
         public object BuildJson(string rootPath, HostedApp app, HostedAppCulture culture)
         {
             // The JSON is assembled as text and parsed back into an object, so unescaped quotes in
-            // values or culture names make the parse fail.
-            var config = Build(rootPath, culture.Path).Select(s => s.ToJsonString(false));
+            // culture names make the parse fail.
+            var config = Build(rootPath, culture?.Path).Select(s => s.ToJsonString(false));
             var sb = new StringBuilder();
             sb.Append("{");
             sb.Append(string.Join(",", config));

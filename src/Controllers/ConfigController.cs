@@ -41,7 +41,7 @@ namespace zalnera.AppHost.Controllers
             var requestedCulture = _evaluationService.GetRequestedCulture(app, culture);
 
             // appId, not the app's Id, picks the ClientConfig subsection, so a route-segment
-            // request reads a different section. A null culture fails here.
+            // request reads a different section.
             var config = _clientConfig.BuildJson(appId, app, requestedCulture);
             return Json(config);
         }

@@ -44,15 +44,10 @@ namespace zalnera.AppHost.Controllers
                 // Throws when no culture matches and none is marked default.
                 path = path.Replace("{culture}", culture.Path);
             }
-            var phsyicalPath = Path.Combine(Directory.GetCurrentDirectory());
-            if (!string.IsNullOrEmpty(_options.Value.RootPath))
-            {
-                var splittedPath = new List<string> { phsyicalPath, _options.Value.RootPath };
-                splittedPath.AddRange(path.Split('/'));
-                phsyicalPath = Path.Combine(splittedPath.ToArray());
-            }
-            // Returns null for a missing file, so the caller answers 404. With an empty RootPath
-            // the working directory itself is checked, which is not a file.
+            var splittedPath = new List<string> { _evaluationService.GetRootFilePath() };
+            splittedPath.AddRange(path.Split('/'));
+            var phsyicalPath = Path.Combine(splittedPath.ToArray());
+            // Returns null for a missing file, so the caller answers 404.
             var fi = new FileInfo(phsyicalPath);
             if (!fi.Exists) return null;
             return phsyicalPath;

@@ -18,9 +18,9 @@ namespace zalnera.AppHost.Options
         public string OidcSilentRenewVersion { get; set; } = "1.9.1";
 
         /// <summary>
-        /// Read with Any and Select by several callers, so an app without cultures should have an
-        /// empty list, not null.
+        /// Read with Any and Select by several callers, so an app without cultures has an empty
+        /// list, not null.
         /// </summary>
-        public IEnumerable<HostedAppCulture> SupportedCultures { get; set; }
+        public IEnumerable<HostedAppCulture> SupportedCultures { get; set; } = new List<HostedAppCulture>();
     }
 }
