@@ -176,7 +176,7 @@ namespace zalnera.AppHost
         /// </summary>
         public string ParseValue(string content, string culture)
         {
-            if (IsNumeric(content, out float result))
+            if (IsNumeric(content, out decimal result))
             {
                 return result.ToString(CultureInfo.InvariantCulture);
             }
@@ -187,9 +187,9 @@ namespace zalnera.AppHost
             }
             return JsonConvert.ToString(content.Replace("{culture}", culture, StringComparison.OrdinalIgnoreCase));
         }
-        public bool IsNumeric(string s, out float number)
+        public bool IsNumeric(string s, out decimal number)
         {
-            return float.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number);
+            return decimal.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace zalnera.AppHost.ClientConfig
             {
                 sb.Append(_evaluationService.ParseValue(Value, Culture));
             }
-            else if(_children.All(x=>_evaluationService.IsNumeric(x.Key,out float _)))
+            else if(_children.All(x=>_evaluationService.IsNumeric(x.Key,out decimal _)))
             {
                 // The array case is reached only when every child key parses as a number. Elements
                 // keep insertion order, not key order, and the keys themselves are dropped.

@@ -40,9 +40,9 @@ namespace zalnera.AppHost.Controllers
             }
             var requestedCulture = _evaluationService.GetRequestedCulture(app, culture);
 
-            // appId, not the app's Id, picks the ClientConfig subsection, so a route-segment
-            // request reads a different section.
-            var config = _clientConfig.BuildJson(appId, app, requestedCulture);
+            // The app's Id picks the ClientConfig subsection, so a route-segment request reads the
+            // same section; with no app named, the whole ClientConfig section is read.
+            var config = _clientConfig.BuildJson(appId == null ? null : app.Id ?? appId, app, requestedCulture);
             return Json(config);
         }
     }

@@ -32,7 +32,7 @@ namespace zalnera.AppHost.Controllers
             HostedApp app = _options.Value.Apps.Count() <= 1
                 ? _options.Value.Apps.FirstOrDefault()
                 : _options.Value.Apps.FirstOrDefault(x => x.Route.Split('/')[1] == routeSplit[1]);
-            if (app == null) return null;
+            if (app?.Path == null) return null;
             var path = app.Path;
             if (app.Route.Contains("{culture}") && app.SupportedCultures.Any())
             {

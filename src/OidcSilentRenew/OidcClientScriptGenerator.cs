@@ -11,15 +11,14 @@ namespace zalnera.AppHost.OidcSilentRenew
         /// The version's dots become underscores in the resource name, e.g. "1.9.1" gives
         /// "oidc-client-min-1_9_1.js". An unknown version gives a null stream.
         /// </summary>
-        public Task<string> GetScript(string version)
+        public async Task<string> GetScript(string version)
         {
             var assembly = Assembly.GetEntryAssembly();
             var stream = assembly.GetManifestResourceStream($"zalnera.AppHost.OidcSilentRenew.oidc-client-min-{version.Replace('.','_')}.js");
             using (var reader = new StreamReader(stream, Encoding.UTF8))
             {
-                // The read task is returned before the reader is disposed; disposal happens once
-                // this method returns.
-                return reader.ReadToEndAsync();
+                // Awaited inside the using, so the reader is disposed only after the read ends.
+                return await reader.ReadToEndAsync();
             }
         }
     }

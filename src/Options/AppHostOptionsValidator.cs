@@ -25,7 +25,7 @@ namespace zalnera.AppHost.Options
             }
             foreach (var app in options.Apps)
             {
-                var absAppPath = app.Path;
+                var absAppPath = app.Path ?? string.Empty;
                 if (!string.IsNullOrWhiteSpace(app.Route) && !app.Route.StartsWith("/"))
                 {
                     messages.Add("App " + app.Route + " starts not with a trailing slash");
@@ -34,7 +34,7 @@ namespace zalnera.AppHost.Options
                 {
                     messages.Add("App " + app.Route + " path starts not with a trailing slash");
                 }
-                // The culture checks look at Path, not Route; a null Path throws here.
+                // The culture checks look at Path, not Route.
                 if (absAppPath.Contains("{culture}") && !app.SupportedCultures.Any())
                 {
                     messages.Add("App " + app.Route + " uses culture but has no cultures defined");

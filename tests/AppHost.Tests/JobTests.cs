@@ -6,8 +6,8 @@ using Xunit;
 namespace zalnera.AppHost.Tests
 {
     /// <summary>
-    /// Shared host: a shop app with cultures, an admin app with silent renew and no cultures, a
-    /// redirect and a ClientConfig section.
+    /// Shared host: a shop app with cultures, an admin app with silent renew, no cultures and an Id
+    /// other than its route, a docs app without an entry page, a redirect and a ClientConfig section.
     /// </summary>
     public class MainHost : HostProcess
     {
@@ -24,7 +24,8 @@ namespace zalnera.AppHost.Tests
                       { "Culture": "de-DE", "CultureName": "Deutsch", "Path": "de" }
                     ]
                   },
-                  { "Id": "admin", "Route": "/admin", "Path": "/admin/index.html", "EnableOidcSilentRenew": true }
+                  { "Id": "backoffice", "Route": "/admin", "Path": "/admin/index.html", "EnableOidcSilentRenew": true },
+                  { "Id": "docs", "Route": "/docs" }
                 ],
                 "Redirects": [ { "Route": "/old", "RedirectTo": "/admin" } ]
               },
@@ -33,7 +34,7 @@ namespace zalnera.AppHost.Tests
                   "apiUrl": "/api/{culture}", "retries": "3", "debug": "true",
                   "hosts": [ "a", "b" ], "auth": { "client": "web" }
                 },
-                "admin": { "title": "Admin" }
+                "backoffice": { "title": "Admin" }
               }
             }
             """,
@@ -72,7 +73,7 @@ namespace zalnera.AppHost.Tests
         {
             var all = JObject.Parse(_host.GetString("/config"));
             Assert.Equal("/api/en", (string)all["shop"]["apiUrl"]);
-            Assert.Equal("Admin", (string)all["admin"]["title"]);
+            Assert.Equal("Admin", (string)all["backoffice"]["title"]);
             Assert.Contains("'nothing'", (string)JObject.Parse(_host.GetString("/config?app=nothing"))["error"]);
             Assert.Equal("""{"title":"Admin"}""", _host.GetString("/config?app=admin"));
         }
@@ -109,6 +110,7 @@ namespace zalnera.AppHost.Tests
             Assert.Equal("Deutscher Shop", _host.GetString("/shop/de-DE/orders/5"));
             Assert.Equal("English shop", _host.GetString("/shop/fr-FR/orders"));
             Assert.Equal("Admin", _host.GetString("/admin/users"));
+            Assert.Equal(HttpStatusCode.NotFound, _host.Get("/docs/guide").StatusCode);
         }
 
         [Fact]

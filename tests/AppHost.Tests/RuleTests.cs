@@ -33,6 +33,7 @@ namespace zalnera.AppHost.Tests
                 Route = "/b", Path = "/b/{culture}/index.html",
                 SupportedCultures = new[] { Culture("en-US", true), Culture("de-DE", true), Culture("not a culture!") }
             });
+            options.Apps.Add(new HostedApp { Route = "/c" });
             Assert.Equal(new[]
             {
                 "No app matches default route",
@@ -63,13 +64,14 @@ namespace zalnera.AppHost.Tests
             try
             {
                 Assert.Equal("1.5", _evaluationService.ParseValue("1.5", "en"));
-                Assert.Equal("1.2345679E+11", _evaluationService.ParseValue("123456789012", "en"));
+                Assert.Equal("123456789012", _evaluationService.ParseValue("123456789012", "en"));
             }
             finally
             {
                 CultureInfo.CurrentCulture = currentCulture;
             }
             Assert.Equal("false", _evaluationService.ParseValue("False", "en"));
+            Assert.Equal(@"""NaN""", _evaluationService.ParseValue("NaN", "en"));
             Assert.Equal(@"""Say \""hi\"" in de: ^\\d+$""", _evaluationService.ParseValue(@"Say ""hi"" in {culture}: ^\d+$", "de"));
         }
 
