@@ -112,8 +112,8 @@ namespace zalnera.AppHost
         /// </summary>
         public HostedApp GetRequestedAppForRoute(string route)
         {
-            var path = route.Split("/");
-            return GetRequestedApp(path.Count() > 1 ? path[1] : null);
+            var segments = route.Split("/");
+            return GetRequestedApp(segments.Count() > 1 ? segments[1] : null);
         }
         /// <summary>
         /// Throws when DefaultRoute does not select an app, or when the app route needs a culture
@@ -176,14 +176,14 @@ namespace zalnera.AppHost
         /// </summary>
         public string ParseValue(string content, string culture)
         {
-            if (IsNumeric(content, out decimal result))
+            if (IsNumeric(content, out decimal number))
             {
-                return result.ToString(CultureInfo.InvariantCulture);
+                return number.ToString(CultureInfo.InvariantCulture);
             }
-            if (bool.TryParse(content, out bool result2))
+            if (bool.TryParse(content, out bool boolean))
             {
                 // bool.ToString gives "True"; JSON needs "true".
-                return result2.ToString().ToLower();
+                return boolean.ToString().ToLower();
             }
             return JsonConvert.ToString(content.Replace("{culture}", culture, StringComparison.OrdinalIgnoreCase));
         }

@@ -55,32 +55,32 @@ namespace zalnera.AppHost.ClientConfig
                 sb.Append("[");
                 // The flag turns true after the first element, so children a, b, c come out as
                 // a,b,c.
-                var isFirst = false;
+                var hasPrevious = false;
                 foreach (var child in _children)
                 {
-                    if (isFirst)
+                    if (hasPrevious)
                     {
                         sb.Append(",");
                     }
 
                     sb.Append(child.ToJsonString(true));
-                    isFirst = true;
+                    hasPrevious = true;
                 }
                 sb.Append("]");
             }
             else
             {
                 sb.Append("{");
-                var isFirst = false;
+                var hasPrevious = false;
                 foreach (var child in _children)
                 {
-                    if (isFirst)
+                    if (hasPrevious)
                     {
                         sb.Append(",");
                     }
 
                     sb.Append(child.ToJsonString());
-                    isFirst = true;
+                    hasPrevious = true;
                 }
                 sb.Append("}");
             }

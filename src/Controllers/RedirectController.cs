@@ -36,21 +36,21 @@ namespace zalnera.AppHost.Controllers
             var path = app.Path;
             if (app.Route.Contains("{culture}") && app.SupportedCultures.Any())
             {
-                var urlSplit = app.Route.Split('/').ToList();
-                var cultureIndex = urlSplit.IndexOf("{culture}");
+                var appRouteSplit = app.Route.Split('/').ToList();
+                var cultureIndex = appRouteSplit.IndexOf("{culture}");
                 var culture = app.SupportedCultures.FirstOrDefault(x=>routeSplit.Length > (cultureIndex) && x.Culture == routeSplit[cultureIndex]);
                 if (culture == null)
                     culture = app.SupportedCultures.FirstOrDefault(x => x.IsDefault);
                 // Throws when no culture matches and none is marked default.
                 path = path.Replace("{culture}", culture.Path);
             }
-            var splittedPath = new List<string> { _evaluationService.GetRootFilePath() };
-            splittedPath.AddRange(path.Split('/'));
-            var phsyicalPath = Path.Combine(splittedPath.ToArray());
+            var pathSegments = new List<string> { _evaluationService.GetRootFilePath() };
+            pathSegments.AddRange(path.Split('/'));
+            var physicalPath = Path.Combine(pathSegments.ToArray());
             // Returns null for a missing file, so the caller answers 404.
-            var fi = new FileInfo(phsyicalPath);
+            var fi = new FileInfo(physicalPath);
             if (!fi.Exists) return null;
-            return phsyicalPath;
+            return physicalPath;
         }
 
         [HttpGet]

@@ -25,7 +25,7 @@ namespace zalnera.AppHost.Options
             }
             foreach (var app in options.Apps)
             {
-                var absAppPath = app.Path ?? string.Empty;
+                var appPath = app.Path ?? string.Empty;
                 if (!string.IsNullOrWhiteSpace(app.Route) && !app.Route.StartsWith("/"))
                 {
                     messages.Add("App " + app.Route + " starts not with a trailing slash");
@@ -35,11 +35,11 @@ namespace zalnera.AppHost.Options
                     messages.Add("App " + app.Route + " path starts not with a trailing slash");
                 }
                 // The culture checks look at Path, not Route.
-                if (absAppPath.Contains("{culture}") && !app.SupportedCultures.Any())
+                if (appPath.Contains("{culture}") && !app.SupportedCultures.Any())
                 {
                     messages.Add("App " + app.Route + " uses culture but has no cultures defined");
                 }
-                if (absAppPath.Contains("{culture}"))
+                if (appPath.Contains("{culture}"))
                 {
                     var defaultCultureCount = app.SupportedCultures.Where(x => x.IsDefault).Count();
                     if (defaultCultureCount != 1)
@@ -55,12 +55,12 @@ namespace zalnera.AppHost.Options
                             // gets a message instead of an exception.
                             if (cultureInfo.ThreeLetterWindowsLanguageName == "ZZZ")
                             {
-                                messages.Add("App " + absAppPath + " has unknown culture " + culture.Culture + " '" + cultureInfo.EnglishName + "' defined");
+                                messages.Add("App " + appPath + " has unknown culture " + culture.Culture + " '" + cultureInfo.EnglishName + "' defined");
                             }
                         }
                         catch
                         {
-                            messages.Add("App " + absAppPath + " has unknown culture " + culture.Culture + " defined");
+                            messages.Add("App " + appPath + " has unknown culture " + culture.Culture + " defined");
                         }
                     }
                 }
