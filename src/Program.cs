@@ -18,9 +18,7 @@ namespace zalnera.AppHost
             this IHostingEnvironment env)
             where TStartup : class
         {
-            var currentEnv = env.EnvironmentName;
-            var builder = CreateConfigurationBuilder<TStartup>(currentEnv);
-            return builder.Build();
+            return CreateConfigurationBuilder<TStartup>(env.EnvironmentName).Build();
         }
         /// <summary>
         /// Later sources override earlier ones: appsettings.json, then
@@ -30,12 +28,11 @@ namespace zalnera.AppHost
         public static IConfigurationBuilder CreateConfigurationBuilder<TStartup>(string environmentName = "Development")
             where TStartup : class
         {
-            var config = new ConfigurationBuilder()
+            return new ConfigurationBuilder()
                 .SetBasePath(Directory.GetCurrentDirectory())
                 .AddJsonFile("appsettings.json")
                 .AddJsonFile("appsettings." + environmentName + ".json", optional: true)
                 .AddEnvironmentVariables();
-            return config;
         }
     }
 

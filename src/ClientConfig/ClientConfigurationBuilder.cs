@@ -26,9 +26,7 @@ namespace zalnera.AppHost.ClientConfig
         /// </summary>
         private ClientConfigValue BuildItem(IConfigurationSection section, string culture)
         {
-            var value = section.Value;
-            var key = section.Key;
-            var configVal = new ClientConfigValue(_evaluationService, key, value, culture);
+            var configVal = new ClientConfigValue(_evaluationService, section.Key, section.Value, culture);
             if (section.Value == null)
             {
                 configVal.AddChildren(section.GetChildren().Select(s=>BuildItem(s, culture)));
@@ -69,8 +67,7 @@ namespace zalnera.AppHost.ClientConfig
                 sb.Append("]");
             }
             sb.Append("}");
-            var jsonString = sb.ToString();
-            return JsonConvert.DeserializeObject(jsonString);
+            return JsonConvert.DeserializeObject(sb.ToString());
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -76,8 +75,7 @@ namespace zalnera.AppHost.Controllers
             {
                 if (System.IO.File.Exists(path))
                 {
-                    var fileResult = new PhysicalFileResult(path, contentType);
-                    return fileResult;
+                    return new PhysicalFileResult(path, contentType);
                 }
                 return NotFound();
             }
@@ -116,15 +114,14 @@ namespace zalnera.AppHost.Controllers
             {
                 if (System.IO.File.Exists(path))
                 {
-                    var fileResult = new PhysicalFileResult(path, contentType);
-                    return fileResult;
+                    return new PhysicalFileResult(path, contentType);
                 }
             }
             // Any remaining route under an app gets its entry page, so client-side routes reload
             // correctly.
             var htmlPath = GetHtmlPath(route);
             if (string.IsNullOrEmpty(htmlPath)) return NotFound();
-            return new PhysicalFileResult(htmlPath, new MediaTypeHeaderValue("text/html").MediaType);
+            return new PhysicalFileResult(htmlPath, "text/html");
         }
     }
 }
