@@ -25,7 +25,7 @@ namespace zalnera.AppHost
         /// </summary>
         public string GetRootFilePath()
         {
-            var path = Path.Combine(Directory.GetCurrentDirectory());
+            var path = Directory.GetCurrentDirectory();
             if (!string.IsNullOrEmpty(_options.Value.RootPath))
             {
                 path = Path.Combine(path, _options.Value.RootPath.TrimStart('/'));
@@ -135,7 +135,7 @@ namespace zalnera.AppHost
                                      app.SupportedCultures.FirstOrDefault();
                 if (defaultCulture == null)
                 {
-                    throw new ArgumentException($"No culture defined but requested on default route");
+                    throw new ArgumentException("No culture defined but requested on default route");
                 }
                 targetRoute = targetRoute.Replace("{culture}", defaultCulture.Path);
             }
@@ -152,8 +152,8 @@ namespace zalnera.AppHost
         public HostedApp GetRequestedApp(string path, bool returnDefault = false)
         {
             var matchingApp =  _options.Value.Apps.FirstOrDefault(x=>
-                x.Route.Equals($"/" + path, StringComparison.OrdinalIgnoreCase) ||
-                x.Route.StartsWith($"/" + path + "/", StringComparison.OrdinalIgnoreCase));
+                x.Route.Equals("/" + path, StringComparison.OrdinalIgnoreCase) ||
+                x.Route.StartsWith("/" + path + "/", StringComparison.OrdinalIgnoreCase));
             if (matchingApp != null) return matchingApp;
             return returnDefault ? _options.Value.Apps.FirstOrDefault() : null;
         }

@@ -37,7 +37,7 @@ namespace zalnera.AppHost.Controllers
             {
                 var appRouteSplit = app.Route.Split('/').ToList();
                 var cultureIndex = appRouteSplit.IndexOf("{culture}");
-                var culture = app.SupportedCultures.FirstOrDefault(x=>routeSplit.Length > (cultureIndex) && x.Culture == routeSplit[cultureIndex]);
+                var culture = app.SupportedCultures.FirstOrDefault(x=>routeSplit.Length > cultureIndex && x.Culture == routeSplit[cultureIndex]);
                 if (culture == null)
                     culture = app.SupportedCultures.FirstOrDefault(x => x.IsDefault);
                 // Throws when no culture matches and none is marked default.
