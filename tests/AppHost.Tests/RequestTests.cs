@@ -47,11 +47,11 @@ namespace zalnera.AppHost.Tests
         }
     }
 
-    public class JobTests : IClassFixture<MainHost>
+    public class RequestTests : IClassFixture<MainHost>
     {
         private readonly MainHost _host;
 
-        public JobTests(MainHost host)
+        public RequestTests(MainHost host)
         {
             _host = host;
         }
